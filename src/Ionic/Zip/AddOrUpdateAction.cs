@@ -1,0 +1,11 @@
+namespace Ionic.Zip
+{
+    /// <summary>
+    /// AddOnly is 0, so an unset action only adds.
+    /// </summary>
+    internal enum AddOrUpdateAction
+    {
+        AddOnly,
+        AddOrUpdate,
+    }
+}

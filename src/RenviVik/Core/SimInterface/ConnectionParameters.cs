@@ -1,0 +1,26 @@
+using System;
+using Microsoft.FlightSimulator.SimConnect;
+using RenviVik.Core.HelperClasses;
+
+
+namespace RenviVik.Core.SimInterface
+{
+    internal class ConnectionParameters
+    {
+        public string SimHotKey { get; }
+        public IntPtr Handle { get; }
+        public ConnectionParameters(string s, IntPtr handle)
+        {
+            SimHotKey = s;
+            Handle = handle;
+        }
+
+        /// <summary>
+        /// Yields only SimHotKey; the window handle never appears in the text.
+        /// </summary>
+        public override string ToString()
+        {
+            return SimHotKey;
+        }
+    }
+}
