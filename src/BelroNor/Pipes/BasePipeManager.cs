@@ -217,7 +217,8 @@ namespace BelroNor.Pipes
                 // accounts such as yours and mine
                 // That's why we need to add this rule (adding the WellKnownSidType.BuiltinUsersSid rule)
                 /// https://stackoverflow.com/questions/29216233/disable-inherit-on-access-sides-of-a-named-pipe-b-c-sharp
-                PipeSecurity ps = SetPipeAccessRules(logger, verboseLog);
+                // Off Windows a named pipe takes no access rules (Mono refuses any PipeSecurity there).
+                PipeSecurity ps = Environment.OSVersion.Platform == PlatformID.Win32NT ? SetPipeAccessRules(logger, verboseLog) : null;
 
                 if (verboseLog)
                 {
@@ -305,8 +306,12 @@ namespace BelroNor.Pipes
                     await server.WriteAsync(responseBuffer, 0, responseBuffer.Length).ConfigureAwait(false);
                     await server.FlushAsync().ConfigureAwait(false);
                     // Waiting for the drain before Disconnect keeps the client from losing unread
-                    // reply bytes.
-                    server.WaitForPipeDrain();
+                    // reply bytes. Off Windows the pipe is a socket that has already handed them over,
+                    // and Mono refuses the wait there.
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    {
+                        server.WaitForPipeDrain();
+                    }
                     server.Disconnect();
 
                     if (verboseLog)

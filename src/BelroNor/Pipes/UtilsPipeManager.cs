@@ -51,7 +51,7 @@ namespace BelroNor.Pipes
                                 while (!reader.EndOfStream)
                                 {
                                     string data = reader.ReadToEnd();
-                                    if (data != contentsString && data.Length != contentsString.Length)
+                                    if (data != contentsString || data.Length != contentsString.Length)
                                     {
                                         replaceFile = true;
                                         break;
@@ -86,7 +86,7 @@ namespace BelroNor.Pipes
                                 while (!reader.EndOfStream)
                                 {
                                     string data = reader.ReadToEnd();
-                                    if (data != contentsString && data.Length != contentsString.Length)
+                                    if (data != contentsString || data.Length != contentsString.Length)
                                     {
                                         replaceFile = true;
                                         break;
@@ -121,7 +121,7 @@ namespace BelroNor.Pipes
                                 while (!reader.EndOfStream)
                                 {
                                     string data = reader.ReadToEnd();
-                                    if (data != contentsString && data.Length != contentsString.Length)
+                                    if (data != contentsString || data.Length != contentsString.Length)
                                     {
                                         replaceFile = true;
                                         break;
@@ -164,7 +164,7 @@ namespace BelroNor.Pipes
                                     }
                                 }
 
-                                if (buildup != contentsString && buildup.Length != contentsString.Length)
+                                if (buildup != contentsString || buildup.Length != contentsString.Length)
                                 {
                                     replaceFile = true;
                                 }
@@ -197,7 +197,7 @@ namespace BelroNor.Pipes
                                 while (!reader.EndOfStream)
                                 {
                                     string data = reader.ReadToEnd();
-                                    if (data != contentsString && data.Length != contentsString.Length)
+                                    if (data != contentsString || data.Length != contentsString.Length)
                                     {
                                         replaceFile = true;
                                         break;

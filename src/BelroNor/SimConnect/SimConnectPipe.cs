@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using RenviVik.Core.HelperClasses;
 using RenviVik.Core.SimInterface;
 using RenviVik.Core.SimInterface.SimEnums;
-using RenviVik.Core.SimInterface.SimStructs;
+using static RenviVik.Core.SimInterface.SimStructs;
 
 namespace BelroNor.SimConnect
 {

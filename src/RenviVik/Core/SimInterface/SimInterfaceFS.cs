@@ -284,8 +284,8 @@ namespace RenviVik.Core.SimInterface
             { return; }
 
             int turbulence = clientAmbients.Turbulence;
-            float wakeStrength = clientAmbients.WakeTurbulenceStrength;
-            float wakeHeading = clientAmbients.WakeTurbulenceVortexHeading;
+            float wakeStrength = (float)clientAmbients.WakeTurbulenceStrength;
+            float wakeHeading = (float)clientAmbients.WakeTurbulenceVortexHeading;
             int draft = clientAmbients.Draft;
             double addTempTurb = draft / 60.0;
 
@@ -483,8 +483,8 @@ namespace RenviVik.Core.SimInterface
             }
             setting = (int)(setting * framerateadjust);
 
-            float wakeStrength = clientAmbients.WakeTurbulenceStrength;
-            float wakeHeading = clientAmbients.WakeTurbulenceVortexHeading;
+            float wakeStrength = (float)clientAmbients.WakeTurbulenceStrength;
+            float wakeHeading = (float)clientAmbients.WakeTurbulenceVortexHeading;
             int draft = clientAmbients.Draft;
 
             float windAdjust = 0.003f;
@@ -739,7 +739,7 @@ namespace RenviVik.Core.SimInterface
 
             // A pending wake-vortex rotation is scaled by 10000, 10000 and 20000 per axis and
             // applied once, then cleared. Any value whose magnitude exceeds the cap is set to the
-            // positive cap, so large negative inputs flip sign.
+            // cap with its own sign.
             if (Math.Abs(activeRotationStruct.RotationX) > double.Epsilon ||
                 Math.Abs(activeRotationStruct.RotationY) > double.Epsilon ||
                 Math.Abs(activeRotationStruct.RotationZ) > double.Epsilon)
@@ -752,9 +752,9 @@ namespace RenviVik.Core.SimInterface
                 float maxAddedRotationY = 10000;
                 float maxAddedRotationZ = 20000;
 
-                if (Math.Abs(AddedRotationX) > maxAddedRotationX) AddedRotationX = maxAddedRotationX;
-                if (Math.Abs(AddedRotationY) > maxAddedRotationY) AddedRotationY = maxAddedRotationY;
-                if (Math.Abs(AddedRotationZ) > maxAddedRotationZ) AddedRotationZ = maxAddedRotationZ;
+                if (Math.Abs(AddedRotationX) > maxAddedRotationX) AddedRotationX = Math.Sign(AddedRotationX) * maxAddedRotationX;
+                if (Math.Abs(AddedRotationY) > maxAddedRotationY) AddedRotationY = Math.Sign(AddedRotationY) * maxAddedRotationY;
+                if (Math.Abs(AddedRotationZ) > maxAddedRotationZ) AddedRotationZ = Math.Sign(AddedRotationZ) * maxAddedRotationZ;
 
                 rotX += AddedRotationX;
                 rotY += AddedRotationY;
@@ -766,9 +766,9 @@ namespace RenviVik.Core.SimInterface
                 activeRotationStruct = new SimStructs.RotationStruct();
             }
 
-            // Forces are written only when X rotation or X/Y translation is nonzero; a frame with
-            // only Y/Z rotation or Z translation sends nothing.
-            if (rotX != 0 || transX != 0 || transY != 0)
+            // Forces are written when any rotation or translation is nonzero; a frame with all six
+            // at zero sends nothing.
+            if (rotX != 0 || rotY != 0 || rotZ != 0 || transX != 0 || transY != 0 || transZ != 0)
                 SetMSFSForces(rotX, rotY, rotZ,
                 transX, transY, transZ, data, pcsNewEvent);
 
