@@ -41,6 +41,8 @@ namespace BelroNor.Tests
         public void ConnectToSim_Connects()
         {
             Assert.Equal("True", Pipe(Airborne).HandleRequest("ConnectToSim,F10").Split(',')[2]);
+            Assert.Contains("SimConnect.MapInputEventToClientEvent(Input0, F10, EventMenuhotkey, 1, EventMenuhotkey, 2, True)", simulator.ToString());
+            Assert.Contains("SimConnect.MenuAddItem(RenviVik Weather Request, EventMenurequest, 1)", simulator.ToString());
         }
 
         [Fact]

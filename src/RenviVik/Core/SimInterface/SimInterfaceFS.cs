@@ -81,6 +81,7 @@ namespace RenviVik.Core.SimInterface
             simConnect.SubscribeToSystemEvent(SimEnums.EventID.EventFlightloaded, "FlightLoaded");
             simConnect.SubscribeToSystemEvent(SimEnums.EventID.EventFlightplanloaded, "FlightPlanActivated");
             simConnect.SubscribeToSystemEvent(SimEnums.EventID.EventFlightplanCleared, "FlightPlanDeactivated");
+            RegisterMenuEvents();
 
 
             // request daata chunk
