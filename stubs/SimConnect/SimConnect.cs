@@ -5,7 +5,7 @@
 //   environment variable SIMCONNECT_STANDIN_VARS (unset: every variable is zero or empty);
 // - a data definition's struct is built field by field, in order, from the variables that
 //   AddToDataDefinition named; SetDataOnSimObject writes the fields back into those variables;
-// - ReceiveMessage delivers what is queued (the open message, events, aircraft), then one
+// - ReceiveMessage delivers what is queued (the open message, events, exceptions, aircraft), then one
 //   OnRecvSimobjectData for each RequestDataOnSimObject request; it posts no window messages;
 // - every call but ReceiveMessage and the data definition calls prints one line to standard output,
 //   the simulator's side of the conversation.
@@ -155,7 +155,8 @@ namespace Microsoft.FlightSimulator.SimConnect
             }
         }
 
-        // the event mapped to PAUSE_ON pauses the simulator, which raises its "Paused" system event
+        // the event mapped to PAUSE_ON pauses the simulator, which raises its "Paused" system event; an event that
+        // was never mapped is refused with the exception UNRECOGNIZED_ID (3)
         public void TransmitClientEvent(uint ObjectID, Enum EventID, uint dwData, Enum GroupID, SIMCONNECT_EVENT_FLAG Flags)
         {
             Print("TransmitClientEvent", ObjectID, EventID, dwData, GroupID, Flags);
@@ -164,7 +165,11 @@ namespace Microsoft.FlightSimulator.SimConnect
             {
                 mappedEvents.TryGetValue(Convert.ToUInt32(EventID), out simEvent);
             }
-            if (simEvent == "PAUSE_ON")
+            if (simEvent == null)
+            {
+                Queue(() => OnRecvException?.Invoke(this, new SIMCONNECT_RECV_EXCEPTION { dwException = 3 }));
+            }
+            else if (simEvent == "PAUSE_ON")
             {
                 RaiseSystemEvent("Paused", id => OnRecvEvent?.Invoke(this, new SIMCONNECT_RECV_EVENT { uEventID = id, dwData = 1 }));
             }

@@ -55,9 +55,14 @@ namespace BelroNor.Tests
         [Fact]
         public void Atis_PlaysTheNamedClipsJoinedInOrder()
         {
-            Assert.Equal("succeeded", audio.HandleRequest("Headset::80::VoiceA::7::one two"));
+            // a voice enabled after a request that found none is picked for the same ATIS code
+            Assert.Equal("No valid voice folders found!", audio.HandleRequest("Headset::80::VoiceB::7::long"));
+            Assert.Equal("succeeded", audio.HandleRequest("Headset::80::VoiceA::7::long"));
+            Wait.Until(() => PlayedFiles().Length == 1);
 
-            float[] message = WaitUntilPlayed(1)[0];
+            // a new message stops the one playing and is played at once
+            Assert.Equal("succeeded", audio.HandleRequest("Headset::80::VoiceA::7::one two"));
+            float[] message = WaitUntilPlayed(2)[1];
             Assert.Equal((int)(0.5 * SampleRate), message.Length);
             Assert.Equal(0.25f * 0.8f, message[0], 3);
             Assert.Equal(0.5f * 0.8f, message[message.Length - 1], 3);

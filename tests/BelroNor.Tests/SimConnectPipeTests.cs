@@ -87,13 +87,15 @@ namespace BelroNor.Tests
         {
             SimConnectPipe pipe = Connected(Airborne);
 
-            Assert.Equal("ok", pipe.HandleRequest("SetLocation,10.5,20.25,5000,90,120,1,1,1"));
+            Assert.Equal("ok", pipe.HandleRequest("SetLocation,10.5,20.25,5000,90,120,2024,100,12"));
             string[] events = Events(pipe);
             EnvironmentStruct environment = new EnvironmentStruct(events[1]);
             Assert.Equal(10.5, environment.latitude);
             Assert.Equal(20.25, environment.longitude);
             Assert.Equal(5000, environment.altitude);
             Assert.Equal("True", events[4]);
+            // the simulator knows the events that set the time
+            Assert.DoesNotContain("Exception received", SimConnectLog());
         }
 
         [Fact]

@@ -87,17 +87,15 @@ namespace BelroNor.Audio_Classes
                             try
                             {
                                 playWavFile.Init(wavFile);
+                                // PlaySync blocks until the clip ends, so the 51-tick count starts
+                                // after playback.
+                                playWavFile.PlaySync();
                             }
                             catch(Exception ex)
                             {
+                                // A device that fails only skips this alert; the next repeat tries again.
                                 logger.LogMessage(ex.Message + " " + ex.StackTrace);
-                                // Rethrowing ends this background thread with an unhandled
-                                // exception, which on .NET Framework terminates the process.
-                                throw;
                             }
-                            // PlaySync blocks until the clip ends, so the 51-tick count starts
-                            // after playback.
-                            playWavFile.PlaySync();
                         }
                     }
                     counter++;
@@ -366,9 +364,9 @@ namespace BelroNor.Audio_Classes
                 // read atisCode here - this is the 4th element in the sequence
                 if (int.TryParse(request.Substring(from, to - from - 2), out aTisCode))
                 {
-                    // A new voice is picked only when the ATIS code changes, so repeats of the
-                    // same broadcast keep one voice.
-                    if (aTisCode != atisCode)
+                    // A new voice is picked when the ATIS code changes, or when none was found for
+                    // it yet, so repeats of the same broadcast keep one voice.
+                    if (aTisCode != atisCode || selectedVoiceFolder == null)
                     {
                         // don't neglect, if one is made to fail, the other should fail as well
                         try

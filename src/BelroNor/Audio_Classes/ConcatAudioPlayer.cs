@@ -10,6 +10,7 @@ namespace BelroNor.Audio_Classes
     {
         NonClosingStreamWrapper lastMessageStream = null;
         string lastVoiceMessage = null;
+        readonly ManualResetEventSlim playerReleased = new ManualResetEventSlim(true);
 
         protected override bool InternalPlaySound(string preferredAudioDevice, int volume, string voiceFolder, string wavFiles)
         {
@@ -18,9 +19,10 @@ namespace BelroNor.Audio_Classes
             // if it's a new message being sent to the pipe, need to make sure we interrupt the previous one as needed
             if (wavFiles != lastVoiceMessage && wavePlayer != null)
             {
-                // Stop raises PlaybackStopped asynchronously, so wavePlayer may still be non-null
-                // at the check below, and this request then returns false.
-                wavePlayer.Stop();
+                // Stop raises PlaybackStopped asynchronously, so wait until its handler has released
+                // the player, before the stream that it reads is replaced below.
+                wavePlayer?.Stop();
+                playerReleased.Wait();
             }
 
             int? deviceId = FindDevice(preferredAudioDevice);
@@ -97,6 +99,7 @@ namespace BelroNor.Audio_Classes
                 var wavFileReader = new AudioFileReader(lastMessageStream) { Volume = currentVolume };
 
                 wavePlayer.Init(wavFileReader);
+                playerReleased.Reset();
                 wavePlayer.Play();
 
                 return true;
@@ -113,9 +116,10 @@ namespace BelroNor.Audio_Classes
             {
                 // Stop fires PlaybackStopped, and the handler then disposes the player and clears
                 // it.
-                if (wavePlayer != null && wavePlayer.PlaybackState != PlaybackState.Stopped)
+                WaveOutEvent player = wavePlayer;
+                if (player != null && player.PlaybackState != PlaybackState.Stopped)
                 {
-                    wavePlayer.Stop();
+                    player.Stop();
                 }
             }
             catch (ObjectDisposedException)
@@ -196,6 +200,7 @@ namespace BelroNor.Audio_Classes
             // request can start.
             wavePlayer.Dispose();
             wavePlayer = null;
+            playerReleased.Set();
         }
     }
 }

@@ -44,6 +44,7 @@ namespace BelroNor.Audio_Classes
         public void Dispose()
         {
             _waveOutEvent.Dispose();
+            _waitingEvent.Dispose();
         }
     }
 }

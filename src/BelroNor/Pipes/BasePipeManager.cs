@@ -130,12 +130,13 @@ namespace BelroNor.Pipes
                 logger.LogMessage("Could not set pipe access rule 3: " + ex.Message);
             }
 
+            // callers from other machines are refused: the pipe serves the processes on this one
             try
             {
-                PipeAccessRule everyoneInAllReachableUserGroup = new PipeAccessRule(
-                        new SecurityIdentifier(WellKnownSidType.WorldSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow);
+                PipeAccessRule everyoneOnTheNetwork = new PipeAccessRule(
+                        new SecurityIdentifier(WellKnownSidType.NetworkSid, null), PipeAccessRights.FullControl, AccessControlType.Deny);
 
-                newPipeSecurity.AddAccessRule(everyoneInAllReachableUserGroup);
+                newPipeSecurity.AddAccessRule(everyoneOnTheNetwork);
             }
             catch (Exception ex2)
             {

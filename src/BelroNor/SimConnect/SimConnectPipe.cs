@@ -349,7 +349,10 @@ namespace BelroNor.SimConnect
         {
             simInterface.LocationChanged += () =>
             {
-                locationChangedEvent = true;
+                lock (localUniversalLocker)
+                {
+                    locationChangedEvent = true;
+                }
             };
 
             simInterface.SendEnvironmentData += (value) =>
@@ -407,7 +410,10 @@ namespace BelroNor.SimConnect
 
             simInterface.SimCrashed += () =>
             {
-                simCrashedEvent = true;
+                lock (localUniversalLocker)
+                {
+                    simCrashedEvent = true;
+                }
             };
 
             simInterface.SendCommsData += (value) =>
@@ -439,7 +445,10 @@ namespace BelroNor.SimConnect
 
             simInterface.MenuRequest += () =>
             {
-                menuRequestEvent = true;
+                lock (localUniversalLocker)
+                {
+                    menuRequestEvent = true;
+                }
             };
 
             simInterface.MenuPress += (value) =>

@@ -44,6 +44,12 @@ namespace RenviVik.Core.SimInterface
             simConnect.MapClientEventToSimEvent(SimEnums.EventID.EventPauseOn, "PAUSE_ON");
             simConnect.AddClientEventToNotificationGroup(SimEnums.GroupID.PauseOnGroup, SimEnums.EventID.EventPauseOn, false);
             simConnect.SetNotificationGroupPriority(SimEnums.GroupID.PauseOnGroup, SimConnect.SIMCONNECT_GROUP_PRIORITY_STANDARD);
+
+            // the time that SetLocation sets
+            simConnect.MapClientEventToSimEvent(SimEnums.EventID.EventTimeYearSet, "ZULU_YEAR_SET");
+            simConnect.MapClientEventToSimEvent(SimEnums.EventID.EventTimeDaySet, "ZULU_DAY_SET");
+            simConnect.MapClientEventToSimEvent(SimEnums.EventID.EventTimeHourSet, "ZULU_HOURS_SET");
+            simConnect.MapClientEventToSimEvent(SimEnums.EventID.EventTimeMinuteSet, "ZULU_MINUTES_SET");
        
             //instrumentaion request
             SimStructs.InstrumentsStruct.AddToDataDefinition(simConnect);
@@ -1166,6 +1172,8 @@ namespace RenviVik.Core.SimInterface
             catch (Exception e)
             {
                 BaseSendSimMessage("Sim Error: " + e.Message);
+                CloseConnection();
+                DisposeConnection();
             }
         }
 
@@ -1303,7 +1311,7 @@ namespace RenviVik.Core.SimInterface
 
         public void Dispose()
         {
-
+            DisposeConnection();
         }
     }
 }
