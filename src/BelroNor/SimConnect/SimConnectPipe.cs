@@ -87,10 +87,10 @@ namespace BelroNor.SimConnect
                         return "ok";
 
                     case "FlightSave":
-                        string filename1 = pieces[1];
+                        string flightFileName = pieces[1];
                         string title = pieces[2];
                         string description = pieces[3];
-                        simInterface.FlightSave(filename1, title, description);
+                        simInterface.FlightSave(flightFileName, title, description);
 
                         return "ok";
 
@@ -101,22 +101,22 @@ namespace BelroNor.SimConnect
 
                     case "CreateStation":
                         if (pieces.Count < 6) return "failed";
-                        string name = pieces[1];
-                        string airTemp = pieces[2];
+                        string icaoId = pieces[1];
+                        string stationName = pieces[2];
                         float latF;
                         if (!InvariantFloat.TryParse(pieces[3], out latF)) return "failed";
                         float longF;
                         if (!InvariantFloat.TryParse(pieces[4], out longF)) return "failed";
                         float altF;
                         if (!InvariantFloat.TryParse(pieces[5], out altF)) return "failed";
-                        simInterface.CreateStation(name, airTemp, latF, longF, altF);
+                        simInterface.CreateStation(icaoId, stationName, latF, longF, altF);
 
                         return "ok";
 
                     case "DeleteStation":
                         if (pieces.Count < 2) return "failed";
-                        string name1 = pieces[1];
-                        simInterface.DeleteStation(name1);
+                        string icaoIdToDelete = pieces[1];
+                        simInterface.DeleteStation(icaoIdToDelete);
 
                         return "ok";
 
@@ -149,22 +149,22 @@ namespace BelroNor.SimConnect
                         if (!InvariantDouble.TryParse(pieces[4], out heading)) return "failed";
                         double gs;
                         if (!InvariantDouble.TryParse(pieces[5], out gs)) return "failed";
-                        int offGround;
-                        if (!int.TryParse(pieces[6], out offGround)) return "failed";
-                        int onLanded;
-                        if (!int.TryParse(pieces[7], out onLanded)) return "failed";
-                        int h2o;
-                        if (!int.TryParse(pieces[8], out h2o)) return "failed";
-                        simInterface.SetLocation(latD, longD, alt, heading, gs, offGround, onLanded, h2o);
+                        int year;
+                        if (!int.TryParse(pieces[6], out year)) return "failed";
+                        int day;
+                        if (!int.TryParse(pieces[7], out day)) return "failed";
+                        int hour;
+                        if (!int.TryParse(pieces[8], out hour)) return "failed";
+                        simInterface.SetLocation(latD, longD, alt, heading, gs, year, day, hour);
 
                         return "ok";
 
                     case "SendRotation":
                         if (pieces.Count < 3) return "failed";
                         RotationStruct rotationStruct = new RotationStruct(pieces[1]);
-                        bool heliAdjust;
-                        if (!bool.TryParse(pieces[2], out heliAdjust)) return "failed";
-                        simInterface.SendRotation(rotationStruct, heliAdjust);
+                        bool wakeTurbulence;
+                        if (!bool.TryParse(pieces[2], out wakeTurbulence)) return "failed";
+                        simInterface.SendRotation(rotationStruct, wakeTurbulence);
 
                         return "ok";
 
@@ -190,9 +190,9 @@ namespace BelroNor.SimConnect
 
                     case "SetDynamicRate":
                         if (pieces.Count < 2) return "failed";
-                        int simSpeed;
-                        if (!int.TryParse(pieces[1], out simSpeed)) return "failed";
-                        simInterface.SetDynamicRate(simSpeed);
+                        int dynamicRate;
+                        if (!int.TryParse(pieces[1], out dynamicRate)) return "failed";
+                        simInterface.SetDynamicRate(dynamicRate);
 
                         return "ok";
 
@@ -206,8 +206,8 @@ namespace BelroNor.SimConnect
                         if (pieces.Count < 3) return "failed";
                         FSMode fsMode;
                         if (!Enum.TryParse(pieces[1], out fsMode)) return "failed";
-                        string newFlightPlanToLoad = pieces[2];
-                        simInterface.SetMode(fsMode, newFlightPlanToLoad);
+                        string themeName = pieces[2];
+                        simInterface.SetMode(fsMode, themeName);
 
                         return "ok";
 

@@ -9,9 +9,9 @@ namespace RenviVik.Core.SimInterface
     {
         public string SimHotKey { get; }
         public IntPtr Handle { get; }
-        public ConnectionParameters(string s, IntPtr handle)
+        public ConnectionParameters(string simHotKey, IntPtr handle)
         {
-            SimHotKey = s;
+            SimHotKey = simHotKey;
             Handle = handle;
         }
 
