@@ -231,8 +231,8 @@ namespace RenviVik.Core.SimInterface
                     break;
 
                 case SimEnums.DataRequests.RequestInstruments:
-                    SimStructs.InstrumentsStruct instructmentsresults = (SimStructs.InstrumentsStruct)((object[])data.dwData)[0];
-                    if (SendInstrumentData != null) SendInstrumentData(instructmentsresults);
+                    SimStructs.InstrumentsStruct instrumentsResults = (SimStructs.InstrumentsStruct)((object[])data.dwData)[0];
+                    if (SendInstrumentData != null) SendInstrumentData(instrumentsResults);
                     break;
 
                 case SimEnums.DataRequests.RequestEnvironment:
@@ -350,16 +350,15 @@ namespace RenviVik.Core.SimInterface
             localAmbientsStructReadWrite.VelocityBodyZ = velocBodyZLocalVal;
 
             turbFactor = rand.NextDouble();
-            int testRange = turbRange;
-            turbFactor = (-0.5 + turbFactor) * (testRange);
+            turbFactor = (-0.5 + turbFactor) * turbRange;
             var accelBodyXLocalVal = localAmbientsStructReadWrite.RotationAccelerationBodyX;
 
             turbFactor = rand.NextDouble();
-            turbFactor = (-0.5 + turbFactor) * (testRange);
+            turbFactor = (-0.5 + turbFactor) * turbRange;
             var accelBodyYLocalVal = localAmbientsStructReadWrite.RotationAccelerationBodyY;
 
             turbFactor = rand.NextDouble();
-            turbFactor = (-0.5 + turbFactor) * (testRange);
+            turbFactor = (-0.5 + turbFactor) * turbRange;
             var accelBodyZLocalVal = localAmbientsStructReadWrite.RotationAccelerationBodyZ;
 
             if (simConnect != null)
@@ -472,9 +471,6 @@ namespace RenviVik.Core.SimInterface
                 }
                 return;
             }
-
-            var displayMs = trackerStopwatch.ElapsedMilliseconds;
-            var smsStop = stopWatchLastValue;
 
             stopWatchLastValue = trackerStopwatch.ElapsedMilliseconds;
 
@@ -740,9 +736,9 @@ namespace RenviVik.Core.SimInterface
 
             // Draft adds a steady vertical push: draft 30 gives 3 on Y before the 0.002 scale, so
             // 0.006 added to body Y velocity each update.
-            float aj = (float)draftPull / 10;
+            float draftPush = (float)draftPull / 10;
 
-            transY = transY + aj;
+            transY = transY + draftPush;
 
             // A pending wake-vortex rotation is scaled by 10000, 10000 and 20000 per axis and
             // applied once, then cleared. Any value whose magnitude exceeds the cap is set to the
@@ -845,7 +841,7 @@ namespace RenviVik.Core.SimInterface
             string eException;
             switch (data.dwException)
             {
-                case (uint)0:
+                case 0:
                     eException = "SIMCONNECT_EXCEPTION_NONE";
                     break;
 
@@ -1216,19 +1212,19 @@ namespace RenviVik.Core.SimInterface
                 SimEnums.GroupID.PauseOnGroup, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
 
             //SET THE TIME
-            int num2 = 0;
+            int minute = 0;
             if (year != 1)
             {
-                simConnect.TransmitClientEvent(0, SimEnums.EventID.EventTimeYearSet, (uint)year,
+                simConnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, SimEnums.EventID.EventTimeYearSet, (uint)year,
                     SimEnums.GroupID.SimTimeGroup, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
 
-                simConnect.TransmitClientEvent(0, SimEnums.EventID.EventTimeDaySet, (uint)day,
+                simConnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, SimEnums.EventID.EventTimeDaySet, (uint)day,
                     SimEnums.GroupID.SimTimeGroup, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
 
-                simConnect.TransmitClientEvent(0, SimEnums.EventID.EventTimeHourSet, (uint)hour,
+                simConnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, SimEnums.EventID.EventTimeHourSet, (uint)hour,
                     SimEnums.GroupID.SimTimeGroup, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
 
-                simConnect.TransmitClientEvent(0, SimEnums.EventID.EventTimeMinuteSet, (uint)num2,
+                simConnect.TransmitClientEvent(SimConnect.SIMCONNECT_OBJECT_ID_USER, SimEnums.EventID.EventTimeMinuteSet, (uint)minute,
                     SimEnums.GroupID.SimTimeGroup, SIMCONNECT_EVENT_FLAG.GROUPID_IS_PRIORITY);
             }
         }
