@@ -109,7 +109,7 @@ namespace BelroNor.Audio_Classes
         internal static float SetCurrentVolume(int volume)
         {
             // convert it to decimal
-            float volumeConverted = (float)volume / 100.00f;
+            float volumeConverted = volume / 100.00f;
 
             // bounds check
             if (volumeConverted < 0.0f) volumeConverted = 0.0f;

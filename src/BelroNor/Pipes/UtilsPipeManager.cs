@@ -519,10 +519,10 @@ namespace BelroNor.Pipes
                         {
                             while (!reader.EndOfStream)
                             {
-                                string currentliine = reader.ReadLine();
-                                if (currentliine.Contains("http://"))
+                                string currentLine = reader.ReadLine();
+                                if (currentLine.Contains("http://"))
                                 {
-                                    string omitPre = currentliine.Substring(currentliine.IndexOf("http://") + "http://".Length);
+                                    string omitPre = currentLine.Substring(currentLine.IndexOf("http://") + "http://".Length);
                                     string fileHost = omitPre.Substring(0, omitPre.IndexOf(":"));
                                     string computedPort = omitPre.Substring(omitPre.IndexOf(":") + 1);
                                     computedPort = computedPort.Substring(0, computedPort.IndexOf("/"));
@@ -534,7 +534,7 @@ namespace BelroNor.Pipes
                                     if (fileHost != host || fileport != port)
                                     {
                                         // Patch the line
-                                        string newLine = currentliine;
+                                        string newLine = currentLine;
                                         newLine = newLine.Replace("http://" + fileHost, "http://" + host);
                                         newLine = newLine.Replace(":" + computedPort + "/", ":" + port + "/");
                                         fileContentList.Add(newLine);
@@ -543,7 +543,7 @@ namespace BelroNor.Pipes
                                     else
                                     {
                                         // Already the same, so no update needed
-                                        fileContentList.Add(currentliine);
+                                        fileContentList.Add(currentLine);
                                     }
 
                                     // Copy the rest of the file unchanged
@@ -554,7 +554,7 @@ namespace BelroNor.Pipes
                                 }
                                 else
                                 {
-                                    fileContentList.Add(currentliine);
+                                    fileContentList.Add(currentLine);
                                 }
                             }
                         }
@@ -611,7 +611,7 @@ namespace BelroNor.Pipes
                 }
                 else if (request.Contains(","))
                 {
-                    string[] argumentsList = request.Split(",".ToCharArray()[0]);
+                    string[] argumentsList = request.Split(',');
                     string host = argumentsList[0];
                     int port = int.Parse(argumentsList[1]);
                     return Patch_MSFSUIMod_Javascript(host, port);
